@@ -26,6 +26,7 @@ public class LobbyChatClient : MonoBehaviour
     int m_SendTimer;
 
     Thread m_ReConnectThread;
+    AutoResetEvent m_ConnectEnded = new AutoResetEvent(false);
     bool m_RecvMsg;
 
     public bool isStarted
@@ -97,6 +98,7 @@ public class LobbyChatClient : MonoBehaviour
     void OnError(object sender, ErrorEventArgs e)
     {
         DisplayMessage(FormatterHelper.GetHtmlColorString("[无法连接至聊天服务器，错误信息：" + e.Exception + "]", MessageColor.SYSTEM));
+        m_ConnectEnded.Set();
     }
 
     void OnDataReceived(object sender, DataEventArgs e)
@@ -127,6 +129,7 @@ public class LobbyChatClient : MonoBehaviour
     {
         DisplayMessage(FormatterHelper.GetHtmlColorString("[成功连接至聊天服务器]", MessageColor.SYSTEM));
         PostUserName();
+        m_ConnectEnded.Set();
     }
 
     void OnClosed(object sender, EventArgs e)
@@ -164,7 +167,9 @@ public class LobbyChatClient : MonoBehaviour
             if (m_TcpSession != null)
             {
                 DisplayMessage(FormatterHelper.GetHtmlColorString("[尝试重连……]", MessageColor.SYSTEM));
+                m_ConnectEnded.Reset();
                 m_TcpSession.Connect(new IPEndPoint(IPAddress.Parse(serverIP), serverPort));
+                m_ConnectEnded.WaitOne();
                 if (m_TcpSession.IsConnected)
                 {
                     DisplayMessage(FormatterHelper.GetHtmlColorString("[重连成功！]", MessageColor.SYSTEM));
@@ -228,7 +233,7 @@ public class LobbyChatClient : MonoBehaviour
     string m_TmpMsg = string.Empty;
     public void DisplayMessage(string msg)
     {
-        m_TmpMsg = msg;
+        m_TmpMsg = m_RecvMsg ? m_TmpMsg + '\n' + msg : msg;
         m_RecvMsg = true;
     }
 

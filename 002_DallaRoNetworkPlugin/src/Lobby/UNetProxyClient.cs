@@ -153,7 +153,7 @@ namespace DallaRo.Network.Plugin.Lobby
         {
             byte[] date = udpClient.EndReceive(result, ref m_RemoteEP);
 
-            if (IPAddress.IsLoopback(m_RemoteEP.Address))
+            if (IPAddress.IsLoopback(m_RemoteEP.Address) && !m_RemoteEP.Equals(m_ProxyServerEP))
             {
                 if (m_RemoteEP.Port != targetPort)
                 {
