@@ -1,6 +1,7 @@
 // The start: does Unity's part for the plugin. It builds the lobby chat panel as the scene would, runs
-// the player loop, takes each typed line as the input field's text and presses Return ("/clear" clears
-// the chat), and prints what the panel shows. Usage: Example <user> <level> [serverIP]
+// the player loop, takes each typed line as the input field's text and presses Return (an empty line
+// clicks the send button, "/clear" clears the chat), and prints what the panel shows.
+// Usage: Example <user> <level> [serverIP]
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
@@ -66,6 +67,8 @@ public static class Program
                 PlayerLoop.RunFrame(1f / 60f);
             else if (typed == "/clear")
                 chatPanel.ClearChat();
+            else if (typed == "" && chatPanel.sendButton.interactable)
+                chatPanel.sendButton.onClick.Invoke();
             else
             {
                 chatPanel.inputField.text = typed;
