@@ -45,6 +45,8 @@ public class ProxyClientTests : IDisposable
         joiner.SendBuildMessage();
         Servers.RunFramesUntil(() => host.publicPort > 0 && joiner.publicPort > 0);
         joiner.SendTargetMessage(host.publicIP, host.publicPort);
+        // The target message is sent asynchronously: let it reach the server before the game's first packet.
+        System.Threading.Thread.Sleep(100);
 
         Send(m_GameClient, "join", joiner.localPort);
         hostEP = null;

@@ -138,7 +138,7 @@ namespace DallaRo.Network.Plugin.Lobby
             m_Writer.Seek(0, SeekOrigin.Begin);
             m_Writer.Write(MSG_DESTROY_CONNECT);
             byte[] data = ((MemoryStream)m_Writer.BaseStream).ToArray();
-            udpClient.BeginSend(data, data.Length, m_ProxyServerEP, null, null);
+            udpClient.Send(data, data.Length, m_ProxyServerEP);
         }
         #endregion
 
