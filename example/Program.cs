@@ -40,7 +40,7 @@ public static class Program
         proxyClient.OnRecvPublicEPAction = (ip, port) => Console.WriteLine("public endpoint from the proxy: " + ip + ":" + port);
         proxyClient.OnPingChangeAction = ping => Console.WriteLine("ping: " + ping + "s");
         proxyClient.SendBuildMessage();
-        proxyClient.SendHeartbeatMessageLoop(1f, 5f);
+        proxyClient.SendHeartbeatMessageLoop(1f, proxyClient.heartbeatSendInterval);
 
         var lobby = new CANetLobbyManager("http://" + serverIP + ":1701/", serverIP);
         chatPanel.StartCoroutine(lobby.GetConcurrentUserCount(count => Console.WriteLine("users online: " + count)));
