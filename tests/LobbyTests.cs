@@ -82,6 +82,10 @@ public class LobbyManagerTests
         Assert.Equal("127.0.0.1", ip);
         Assert.True(found);
 
+        Servers.Run(m_Lobby.GetExternalIP(Servers.webUrl + "GetOuterIp", (i, f) => { ip = i; found = f; }));
+        Assert.Equal("0.0.0.0", ip);
+        Assert.False(found);
+
         Servers.Run(m_Down.GetExternalIP(m_Down.webApiUrl + "ip2city.asp", (i, f) => { ip = i; found = f; }));
         Assert.Equal("0.0.0.0", ip);
         Assert.False(found);
@@ -112,6 +116,9 @@ public class HttpUtilTests
         var room = new GameRoomInfo { guid = 9 };
 
         Assert.Equal("{\"名\":1}", Encoding.UTF8.GetString(HttpUtil.PostJsonStringEx(url, "{\"名\":1}")));
+        Assert.Equal(FormatterHelper.ToJson(room), Encoding.UTF8.GetString(HttpUtil.PostSerializableObjectEx(url, room)));
+        url = "http://127.0.0.1:" + Servers.StartEchoServer(false) + "/";
+        Assert.Equal("{\"名\":2}", Encoding.UTF8.GetString(HttpUtil.PostJsonStringEx(url, "{\"名\":2}")));
         Assert.Equal(FormatterHelper.ToJson(room), Encoding.UTF8.GetString(HttpUtil.PostSerializableObjectEx(url, room)));
         Assert.Null(HttpUtil.PostJsonStringEx(m_DownUrl, "{}"));
         Assert.Null(HttpUtil.PostSerializableObjectEx(m_DownUrl, room));

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using DallaRo.Network.Common.Defines.Proxy;
 using DallaRo.Network.Plugin.Lobby;
 using UnityEngine;
 using Xunit;
@@ -95,6 +96,28 @@ public class ProxyClientTests : IDisposable
         pings.Clear();
         Servers.RunFramesUntil(() => watch.ElapsedMilliseconds > 700);
         Assert.Empty(pings);
+    }
+
+    [Fact]
+    public void EachMessageIsSentAloneAndAShortPacketDoesNotStopTheReceive()
+    {
+        var proxy = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        proxy.Client.ReceiveTimeout = 2000;
+        var client = new UNetProxyClient { proxyServerPort = ((IPEndPoint)proxy.Client.LocalEndPoint).Port };
+        PlayerLoop.Add(client);
+        m_Clients.Add(client);
+        bool pinged = false;
+        client.OnPingChangeAction = ping => pinged = true;
+
+        client.SendTargetMessage("127.0.0.1", 7777);
+        client.SendHeartbeatMessage();
+        IPEndPoint from = null;
+        Assert.Contains(2, new[] { proxy.Receive(ref from).Length, proxy.Receive(ref from).Length });
+
+        proxy.Send(new byte[] { 1 }, 1, from);
+        proxy.Send(BitConverter.GetBytes(ProxyMessageDefine.HEARTBEAT), 2, from);
+        Servers.RunFramesUntil(() => pinged);
+        proxy.Close();
     }
 
     [Fact]

@@ -71,9 +71,10 @@ static class Servers
 
     /// <summary>
     /// A small HTTP server of the tests' own: it answers a POST with its body, and anything else as
-    /// the IP page would, with the caller's address between [ and ]; both with a length.
+    /// the IP page would, with the caller's address between [ and ]; with a length unless told not to,
+    /// and then the answer ends where the connection does.
     /// </summary>
-    public static int StartEchoServer()
+    public static int StartEchoServer(bool withLength = true)
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -93,7 +94,7 @@ static class Servers
                         read += stream.Read(body, read, body.Length - read);
                     if (body.Length == 0)
                         body = Encoding.UTF8.GetBytes("<html>[" + ((IPEndPoint)client.Client.RemoteEndPoint).Address + "]</html>");
-                    byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
+                    byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\n" + (withLength ? "Content-Length: " + body.Length + "\r\n" : "") + "Connection: close\r\n\r\n");
                     stream.Write(answer, 0, answer.Length);
                     stream.Write(body, 0, body.Length);
                 }

@@ -28,6 +28,7 @@ public class LobbyChatClient : MonoBehaviour
     Thread m_ReConnectThread;
     AutoResetEvent m_ConnectEnded = new AutoResetEvent(false);
     bool m_RecvMsg;
+    readonly object m_MsgLock = new object();
 
     public bool isStarted
     {
@@ -82,10 +83,10 @@ public class LobbyChatClient : MonoBehaviour
             m_TcpSession.Connected += OnConnected;
             m_TcpSession.Closed += OnClosed;
             m_TcpSession.DataReceived += OnDataReceived;
+            m_TcpSession.Error += OnError;
         }
 
         m_TcpSession.Connect(new IPEndPoint(IPAddress.Parse(serverIP), serverPort));
-        m_TcpSession.Error += OnError;
     }
 
     public string serverIP = "192.168.2.10";
@@ -142,7 +143,7 @@ public class LobbyChatClient : MonoBehaviour
 
     public void SendMsgToServer(string msg)
     {
-        if (m_TcpSession.IsConnected)
+        if (isStarted)
         {
             byte[] date = Encoding.UTF8.GetBytes(msg);
             m_TcpSession.Send(date, 0, date.Length);
@@ -224,17 +225,23 @@ public class LobbyChatClient : MonoBehaviour
 
         if (m_RecvMsg)
         {
-            InternalDisplayMessage(m_TmpMsg);
-            m_TmpMsg = string.Empty;
-            m_RecvMsg = false;
+            lock (m_MsgLock)
+            {
+                InternalDisplayMessage(m_TmpMsg);
+                m_TmpMsg = string.Empty;
+                m_RecvMsg = false;
+            }
         }
     }
 
     string m_TmpMsg = string.Empty;
     public void DisplayMessage(string msg)
     {
-        m_TmpMsg = m_RecvMsg ? m_TmpMsg + '\n' + msg : msg;
-        m_RecvMsg = true;
+        lock (m_MsgLock)
+        {
+            m_TmpMsg = m_RecvMsg ? m_TmpMsg + '\n' + msg : msg;
+            m_RecvMsg = true;
+        }
     }
 
     IEnumerator UpdateScrollRect()
@@ -263,7 +270,11 @@ public class LobbyChatClient : MonoBehaviour
         try
         {
             if (m_TcpSession != null)
+            {
+                // A close of its own is no drop: no reconnect follows it.
+                m_TcpSession.Closed -= OnClosed;
                 m_TcpSession.Close();
+            }
 
             if (m_ReConnectThread != null)
                 m_ReConnectThread.Abort();

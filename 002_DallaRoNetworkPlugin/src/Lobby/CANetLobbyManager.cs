@@ -127,6 +127,11 @@ namespace DallaRo.Network.Plugin.Lobby{
                     var startIndex=data.IndexOf("[")+1;
                     //截取接下来的内容
                     var endIndex=data.IndexOf("]",startIndex);
+                    //没有[]时按失败回调
+                    if(endIndex<0){
+                        action("0.0.0.0",false);
+                        yield break;
+                    }
                     //利用这两个位置添加入字符串的方法去获取目标字符串
                     ip=data.Substring(startIndex,endIndex-startIndex);
                     //回调结果

@@ -70,7 +70,7 @@ namespace DallaRo.Network.Plugin.Lobby
             localPort = ((IPEndPoint)udpClient.Client.LocalEndPoint).Port;
             publicPort = -1;
             m_HasRecvPublicEP = false;
-            udpClient.BeginReceive(ReceiveCallBack, null);
+            udpClient.BeginReceive(ReceiveCallBack, udpClient);
         }
 
         #region Proxy Client Send
@@ -80,7 +80,7 @@ namespace DallaRo.Network.Plugin.Lobby
 
             publicPort = -1;
             m_HasRecvPublicEP = false;
-            m_Writer.Seek(0, SeekOrigin.Begin);
+            m_Writer.BaseStream.SetLength(0);
             m_Writer.Write(MSG_BUILD_CONNECT);
             byte[] data = ((MemoryStream)m_Writer.BaseStream).ToArray();
             udpClient.BeginSend(data, data.Length, m_ProxyServerEP, null, null);
@@ -101,7 +101,7 @@ namespace DallaRo.Network.Plugin.Lobby
             m_HeartbeatCallback = false;
             m_HeartbeatTimer = 0f;
 
-            m_Writer.Seek(0, SeekOrigin.Begin);
+            m_Writer.BaseStream.SetLength(0);
             m_Writer.Write(MSG_HEART_BEAT);
             byte[] date = ((MemoryStream)m_Writer.BaseStream).ToArray();
             udpClient.BeginSend(date, date.Length, m_ProxyServerEP, null, null);
@@ -110,7 +110,7 @@ namespace DallaRo.Network.Plugin.Lobby
         public void SendTargetMessage(string targetIP, int targetPort)
         {
             //uint16前缀 + 目标主机UDP终结点（终结点字符串）
-            m_Writer.Seek(0, SeekOrigin.Begin);
+            m_Writer.BaseStream.SetLength(0);
             m_Writer.Write(MSG_SEND_TARGET);
             m_Writer.Write(targetIP);
             m_Writer.Write((ushort)targetPort);
@@ -135,7 +135,7 @@ namespace DallaRo.Network.Plugin.Lobby
 
             OnRecvPublicEPAction = null;
 
-            m_Writer.Seek(0, SeekOrigin.Begin);
+            m_Writer.BaseStream.SetLength(0);
             m_Writer.Write(MSG_DESTROY_CONNECT);
             byte[] data = ((MemoryStream)m_Writer.BaseStream).ToArray();
             udpClient.Send(data, data.Length, m_ProxyServerEP);
@@ -151,43 +151,54 @@ namespace DallaRo.Network.Plugin.Lobby
         #region Proxy Client Receive
         void ReceiveCallBack(IAsyncResult result)
         {
-            byte[] date = udpClient.EndReceive(result, ref m_RemoteEP);
+            // A receive begun on a client that InitUdpClient or OnDestroy has closed since.
+            if (result.AsyncState != udpClient)
+                return;
 
-            if (IPAddress.IsLoopback(m_RemoteEP.Address) && !m_RemoteEP.Equals(m_ProxyServerEP))
+            try
             {
-                if (m_RemoteEP.Port != targetPort)
+                byte[] date = udpClient.EndReceive(result, ref m_RemoteEP);
+
+                if (IPAddress.IsLoopback(m_RemoteEP.Address) && !m_RemoteEP.Equals(m_ProxyServerEP))
                 {
-                    SetTargetPort(m_RemoteEP.Port);
+                    if (m_RemoteEP.Port != targetPort)
+                    {
+                        SetTargetPort(m_RemoteEP.Port);
+                    }
+
+                    udpClient.BeginSend(date, date.Length, m_ProxyServerEP, null, null);
+                }
+                else if (m_RemoteEP.Address.Equals(m_ProxyServerEP.Address))
+                {
+                    BinaryReader reader = new BinaryReader(new MemoryStream(date));
+                    ushort msgType = reader.ReadUInt16();
+                    switch (msgType)
+                    {
+                        case MSG_SEND_PUBLIC:
+                            publicIP = reader.ReadString();
+                            publicPort = reader.ReadUInt16();
+                            print("接收到公网终结点信息：" + publicIP + ":" + publicPort);
+                            m_HasRecvPublicEP = true;
+                            break;
+                        case MSG_HEART_BEAT:
+                            m_HeartbeatCallback = true;
+                            break;
+                        default:
+                            //转发给本机目标端口
+                            udpClient.BeginSend(date, date.Length, m_LoopbackEP, null, null);
+                            break;
+                    }
+
+                    reader.Close();
                 }
 
-                udpClient.BeginSend(date, date.Length, m_ProxyServerEP, null, null);
+                date = null;
             }
-            else if (m_RemoteEP.Address.Equals(m_ProxyServerEP.Address))
+            catch (Exception e)
             {
-                BinaryReader reader = new BinaryReader(new MemoryStream(date));
-                ushort msgType = reader.ReadUInt16();
-                switch (msgType)
-                {
-                    case MSG_SEND_PUBLIC:
-                        publicIP = reader.ReadString();
-                        publicPort = reader.ReadUInt16();
-                        print("接收到公网终结点信息：" + publicIP + ":" + publicPort);
-                        m_HasRecvPublicEP = true;
-                        break;
-                    case MSG_HEART_BEAT:
-                        m_HeartbeatCallback = true;
-                        break;
-                    default:
-                        //转发给本机目标端口
-                        udpClient.BeginSend(date, date.Length, m_LoopbackEP, null, null);
-                        break;
-                }
-
-                reader.Close();
+                Debug.LogError(e);
             }
-
-            date = null;
-            udpClient.BeginReceive(ReceiveCallBack, null);
+            udpClient.BeginReceive(ReceiveCallBack, udpClient);
         }
         #endregion
 

@@ -53,8 +53,14 @@ namespace DallaRo.Network.Plugin.Utils
                 using (WebResponse response = PostJsonString(url, jsonString))
                 {
                     Stream dataStream = response.GetResponseStream();
-                    // ContentLength is -1 when the reply has no length header; new byte[-1] then
-                    // throws, is caught below, and null is returned.
+                    // ContentLength is -1 when the reply has no length header: the reply is then read
+                    // to its end.
+                    if (response.ContentLength < 0)
+                    {
+                        MemoryStream memoryStream = new MemoryStream();
+                        dataStream.CopyTo(memoryStream);
+                        return memoryStream.ToArray();
+                    }
                     byteArray = new byte[response.ContentLength];
 
                     // 读取回传的资料
@@ -96,6 +102,12 @@ namespace DallaRo.Network.Plugin.Utils
                 using (WebResponse response = PostSerializableObject(url, obj))
                 {
                     Stream dataStream = response.GetResponseStream();
+                    if (response.ContentLength < 0)
+                    {
+                        MemoryStream memoryStream = new MemoryStream();
+                        dataStream.CopyTo(memoryStream);
+                        return memoryStream.ToArray();
+                    }
                     byteArray = new byte[response.ContentLength];
 
                     // 读取回传的资料
@@ -170,14 +182,14 @@ namespace DallaRo.Network.Plugin.Utils
                 Stream s = wr.GetResponse().GetResponseStream();
                 StreamReader sr = new StreamReader(s, Encoding.Default);
                 string all = sr.ReadToEnd(); //读取网站的数据
+                sr.Close();
+                s.Close();
 
                 // Takes the text between the first "[" and the next "]". With no "]", endIndex is
                 // -1 and Substring throws, giving an empty result.
                 int startIndex = all.IndexOf("[") + 1; //获取本机IP起始索引
                 int endIndex = all.IndexOf("]", startIndex); //获取本机IP结束索引
                 ip = all.Substring(startIndex, endIndex - startIndex); //截取本机IP
-                sr.Close();
-                s.Close();
             }
             catch (Exception)
             {
