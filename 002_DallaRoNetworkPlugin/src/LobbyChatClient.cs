@@ -104,9 +104,9 @@ public class LobbyChatClient : MonoBehaviour
 
     void OnDataReceived(object sender, DataEventArgs e)
     {
-        byte[] date = new byte[e.Length];
-        Array.Copy(e.Data, date, e.Length);
-        var chatMessage = new ChatMessage(date);
+        byte[] data = new byte[e.Length];
+        Array.Copy(e.Data, data, e.Length);
+        var chatMessage = new ChatMessage(data);
 
         //解析消息
         switch (chatMessage.msgHeader)
@@ -145,8 +145,8 @@ public class LobbyChatClient : MonoBehaviour
     {
         if (isStarted)
         {
-            byte[] date = Encoding.UTF8.GetBytes(msg);
-            m_TcpSession.Send(date, 0, date.Length);
+            byte[] data = Encoding.UTF8.GetBytes(msg);
+            m_TcpSession.Send(data, 0, data.Length);
         }
     }
 

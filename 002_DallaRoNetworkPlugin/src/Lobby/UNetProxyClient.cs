@@ -103,8 +103,8 @@ namespace DallaRo.Network.Plugin.Lobby
 
             m_Writer.BaseStream.SetLength(0);
             m_Writer.Write(MSG_HEART_BEAT);
-            byte[] date = ((MemoryStream)m_Writer.BaseStream).ToArray();
-            udpClient.BeginSend(date, date.Length, m_ProxyServerEP, null, null);
+            byte[] data = ((MemoryStream)m_Writer.BaseStream).ToArray();
+            udpClient.BeginSend(data, data.Length, m_ProxyServerEP, null, null);
         }
 
         public void SendTargetMessage(string targetIP, int targetPort)
@@ -114,8 +114,8 @@ namespace DallaRo.Network.Plugin.Lobby
             m_Writer.Write(MSG_SEND_TARGET);
             m_Writer.Write(targetIP);
             m_Writer.Write((ushort)targetPort);
-            byte[] date = ((MemoryStream)m_Writer.BaseStream).ToArray();
-            udpClient.BeginSend(date, date.Length, m_ProxyServerEP, null, null);
+            byte[] data = ((MemoryStream)m_Writer.BaseStream).ToArray();
+            udpClient.BeginSend(data, data.Length, m_ProxyServerEP, null, null);
         }
 
         public void SendDestroyMessageDelay(float delay)
@@ -157,7 +157,7 @@ namespace DallaRo.Network.Plugin.Lobby
 
             try
             {
-                byte[] date = udpClient.EndReceive(result, ref m_RemoteEP);
+                byte[] data = udpClient.EndReceive(result, ref m_RemoteEP);
 
                 if (IPAddress.IsLoopback(m_RemoteEP.Address) && !m_RemoteEP.Equals(m_ProxyServerEP))
                 {
@@ -166,11 +166,11 @@ namespace DallaRo.Network.Plugin.Lobby
                         SetTargetPort(m_RemoteEP.Port);
                     }
 
-                    udpClient.BeginSend(date, date.Length, m_ProxyServerEP, null, null);
+                    udpClient.BeginSend(data, data.Length, m_ProxyServerEP, null, null);
                 }
                 else if (m_RemoteEP.Address.Equals(m_ProxyServerEP.Address))
                 {
-                    BinaryReader reader = new BinaryReader(new MemoryStream(date));
+                    BinaryReader reader = new BinaryReader(new MemoryStream(data));
                     ushort msgType = reader.ReadUInt16();
                     switch (msgType)
                     {
@@ -185,14 +185,14 @@ namespace DallaRo.Network.Plugin.Lobby
                             break;
                         default:
                             //转发给本机目标端口
-                            udpClient.BeginSend(date, date.Length, m_LoopbackEP, null, null);
+                            udpClient.BeginSend(data, data.Length, m_LoopbackEP, null, null);
                             break;
                     }
 
                     reader.Close();
                 }
 
-                date = null;
+                data = null;
             }
             catch (Exception e)
             {
