@@ -58,7 +58,7 @@ public class LobbyChatClient : MonoBehaviour
             if (isStarted && BeforeSendMessage != null)
                 BeforeSendMessage();
 
-            var chatMessage = new ChatMessage("AL", userName, userLevel, inputField.text);
+            var chatMessage = new ChatMessage(MessageHeader.ALL, userName, userLevel, inputField.text);
             SendMsgToServer(chatMessage.ToMsgString());
             RunSendTimer();
             inputField.text = "";
@@ -111,13 +111,13 @@ public class LobbyChatClient : MonoBehaviour
         //解析消息
         switch (chatMessage.msgHeader)
         {
-            case "AL":
+            case MessageHeader.ALL:
                 DisplayMessage("[所有人]" + FormatterHelper.GetHtmlColorString(chatMessage.userName, MessageColor.USER_NAME) + "(Lv." + chatMessage.userLevel + ")" + FormatterHelper.GetHtmlColorString(chatMessage.msgBody, MessageColor.MESSAGE));
                 break;
-            case "OA":
+            case MessageHeader.OFFICAL_ANNOUNCEMENT:
                 DisplayMessage("[官方公告]" + FormatterHelper.GetHtmlColorString(chatMessage.msgBody, MessageColor.OFFICAL_ANNOUNCEMENT));
                 break;
-            case "PIP":
+            case MessageHeader.PUBLIC_IP:
                 publicIP = chatMessage.msgBody;
                 Debug.Log("聊天服务器返回的公网IP：" + publicIP);
                 if (OnRecvPublicIP != null)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using DallaRo.Network.Plugin.Defines;
 using DallaRo.Network.Plugin.Lobby.Models;
 using DallaRo.Network.Plugin.Utils;
 using UnityEngine;
@@ -81,14 +82,14 @@ namespace DallaRo.Network.Plugin.Lobby{
         /// <returns></returns>
         public IEnumerator CreateRoom(GameRoomInfo gameRoomInfo,Action<int>action){
             Debug.Log(gameRoomInfo);
-            // 1 only means no transport error. The response body is not inspected.
-            int ifSuccess=0;
+            // SUCCEED only means no transport error. The response body is not inspected.
+            int ifSuccess=HttpResponseCode.FAILED;
             using(UnityWebRequest www=UnityWebRequest.Post(this.webApiUrl+"CreateRoom",FormatterHelper.SerializeToDictionary(gameRoomInfo))){
                 yield return www.Send();
 
                 if (!www.isError) 
                 {
-                    ifSuccess=1;
+                    ifSuccess=HttpResponseCode.SUCCEED;
                 }
                 action(ifSuccess);
             }
