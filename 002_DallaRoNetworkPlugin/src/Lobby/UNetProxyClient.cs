@@ -191,8 +191,6 @@ namespace DallaRo.Network.Plugin.Lobby
 
                     reader.Close();
                 }
-
-                data = null;
             }
             catch (Exception e)
             {

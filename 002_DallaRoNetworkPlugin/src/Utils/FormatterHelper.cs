@@ -24,9 +24,7 @@ namespace DallaRo.Network.Plugin.Utils
 
         public static List<T> FromJson<T>(String jsonString)
         {
-            List<T> t = new List<T>();
-            t = javaScriptSerializer.Deserialize<List<T>>(jsonString);
-            return t;
+            return javaScriptSerializer.Deserialize<List<T>>(jsonString);
         }
 
         public static BinaryFormatter formatter = new BinaryFormatter();
